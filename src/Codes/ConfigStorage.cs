@@ -43,7 +43,7 @@ namespace Codes
             }
             catch (Exception ex)
             {
-                AppLogger.A(Strings.U(), ex);
+                AppLogger.Error(Strings.U(), ex);
                 // Copies the bad file aside first, so the next Save does not overwrite it without
                 // a trace.
                 BackupCorruptFile();
@@ -82,7 +82,7 @@ namespace Codes
                 }
                 catch (Exception ex)
                 {
-                    AppLogger.A(Strings.V(), ex);
+                    AppLogger.Error(Strings.V(), ex);
                     success = false;
                 }
             }

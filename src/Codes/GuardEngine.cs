@@ -163,11 +163,11 @@ namespace Codes
             m_backstop.Change(BackstopTickMs, BackstopTickMs);
             if (!installed)
             {
-                AppLogger.B(Strings.ar() + (m_hook.LastError == null ? Strings.aS() : m_hook.LastError.Message));
+                AppLogger.Error(Strings.ar() + (m_hook.LastError == null ? Strings.aS() : m_hook.LastError.Message));
                 RaiseReleaseOccurred(KeyGuard.Localization.Lang.Get(Strings.@as()));
                 return;
             }
-            AppLogger.A(Strings.aT());
+            AppLogger.Info(Strings.aT());
         }
 
         public void Activate()
@@ -181,13 +181,13 @@ namespace Codes
         /// </summary>
         private void TryActivate()
         {
-            LicenseStatus status = LicenseService.A(this.Config);
+            LicenseStatus status = LicenseService.GetStatus(this.Config);
             if (!LicenseService.A(status))
             {
                 if (!m_licenseWarned)
                 {
                     m_licenseWarned = true;
-                    AppLogger.a(Strings.at() + status.State.ToString());
+                    AppLogger.Warn(Strings.at() + status.State.ToString());
                     RaiseReleaseOccurred(KeyGuard.Localization.Lang.Get(status.State == Mode.Running ? Strings.au() : Strings.aU()));
                 }
                 return;
@@ -200,7 +200,7 @@ namespace Codes
 
                 if (!m_hook.IsRunning && !m_hook.Start())
                 {
-                    AppLogger.B(Strings.aV());
+                    AppLogger.Error(Strings.aV());
                     RaiseReleaseOccurred(KeyGuard.Localization.Lang.Get(Strings.av()));
                     return;
                 }
@@ -222,7 +222,7 @@ namespace Codes
                 SynchronizeForeModifiers();
             }
 
-            AppLogger.A(Strings.aW());
+            AppLogger.Info(Strings.aW());
             // Saves only when the persisted active flag actually changes.
             WriteConfig(true);
             RaiseStatusChanged();
@@ -245,7 +245,7 @@ namespace Codes
             {
                 LastReleaseReason = reason;
                 WriteConfig(false);
-                AppLogger.A(Strings.aw() + reason);
+                AppLogger.Info(Strings.aw() + reason);
                 RaiseStatusChanged();
             }
         }
@@ -477,7 +477,7 @@ namespace Codes
                 if (now - m_lastLicenseCheckTick >= 60000)
                 {
                     m_lastLicenseCheckTick = now;
-                    if (!LicenseService.A(LicenseService.A(this.Config)))
+                    if (!LicenseService.A(LicenseService.GetStatus(this.Config)))
                     {
                         Release(Strings.ax());
                         RaiseReleaseOccurred(KeyGuard.Localization.Lang.Get(Strings.aY()));
@@ -525,12 +525,12 @@ namespace Codes
                 {
                     if (!m_hook.Restart())
                     {
-                        AppLogger.B(Strings.BB());
+                        AppLogger.Error(Strings.BB());
                         Release(Strings.Bb());
                         RaiseReleaseOccurred(KeyGuard.Localization.Lang.Get(Strings.BC()));
                         return;
                     }
-                    AppLogger.a(Strings.Bc());
+                    AppLogger.Warn(Strings.Bc());
                     // After reinstallation the modifier state is reseeded, because key-ups may
                     // have been missed while the hook was down.
                     SynchronizeForeModifiers();
@@ -554,7 +554,7 @@ namespace Codes
             }
             catch (Exception ex)
             {
-                AppLogger.A(Strings.Bd(), ex);
+                AppLogger.Error(Strings.Bd(), ex);
             }
         }
 

@@ -70,14 +70,11 @@ namespace Codes
                 return false;
             }
             string text = token.Trim();
-            // Ordinal match, so only a token ending in "Up" with exactly that case takes this
-            // branch.
-            bool stored = text.EndsWith("Up", StringComparison.Ordinal);
             // The last '+' splits off the main key, so everything before it is treated as
             // modifiers.
             int plus = text.LastIndexOf('+');
-            string mainToken = stored ? "C" : (plus < 0 ? text : text.Substring(plus + 1).Trim());
-            string modPart = stored ? text.Substring(0, text.Length - 2) : (plus < 0 ? string.Empty : text.Substring(0, plus));
+            string mainToken = plus < 0 ? text : text.Substring(plus + 1).Trim();
+            string modPart = plus < 0 ? string.Empty : text.Substring(0, plus);
             if (mainToken.Length == 0)
             {
                 return false;

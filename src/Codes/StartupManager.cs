@@ -10,7 +10,7 @@ namespace Codes
     {
         private const string RunKey = "Software\\Microsoft\\Windows\\CurrentVersion\\Run";
         private const string LegacyValueName = "WELVIZA KeyGuard";
-        private const string LegacyArg = "--autostart";
+        internal const string LegacyArg = "--autostart";
         private const string GuardArg = "--guard";
         public const string StartupTaskId = "WELVIZAKeyGuardStartup";
         /// <summary>

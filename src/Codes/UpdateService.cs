@@ -20,18 +20,18 @@ namespace Codes
                     System.Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                     if (version == null)
                     {
-                        return da.Strings.De();
+                        return Strings.De();
                     }
 
                     // Only major, minor and build are shown. The revision is dropped, so two
                     // builds differing only in revision format the same.
-                    return string.Format(da.Strings.DF(), (object)version.Major, (object)version.Minor, (object)version.Build);
+                    return string.Format(Strings.DF(), (object)version.Major, (object)version.Minor, (object)version.Build);
                 }
                 catch
                 {
                 }
 
-                return da.Strings.De();
+                return Strings.De();
             }
         }
 
@@ -39,16 +39,17 @@ namespace Codes
         {
             UpdateInfo info = new UpdateInfo();
             info.CurrentVersion = FormatAppVersion;
-            info.DownloadUrl = da.Strings.Df();
-            info.ReleaseNotesUrl = da.Strings.DG();
+            info.DownloadUrl = Strings.Df();
+            info.ReleaseNotesUrl = Strings.DG();
             try
             {
                 // Current UTC ticks are appended, so every request URL differs. Together with the
                 // no-cache policy, this keeps an intermediate cache from serving an old manifest.
-                System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(da.Strings.Dg() + System.DateTime.UtcNow.Ticks.ToString());
+                // KEYGUARD_UPDATE_URL, when set, replaces the address the ticks are appended to.
+                System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create((System.Environment.GetEnvironmentVariable("KEYGUARD_UPDATE_URL") ?? Strings.Dg()) + System.DateTime.UtcNow.Ticks.ToString());
                 request.Timeout = RequestTimeoutMilliseconds;
                 request.ReadWriteTimeout = RequestTimeoutMilliseconds;
-                request.UserAgent = da.Strings.DH() + info.CurrentVersion;
+                request.UserAgent = Strings.DH() + info.CurrentVersion;
                 request.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
 
                 string json;
@@ -62,7 +63,7 @@ namespace Codes
                 // object, which the serializer returns as a Dictionary. Any other shape ends the
                 // check without an error.
                 System.Collections.Generic.Dictionary<string, object> root = new System.Web.Script.Serialization.JavaScriptSerializer().Deserialize<System.Collections.Generic.Dictionary<string, object>>(json);
-                if (root == null || !root.TryGetValue(da.Strings.Dh(), out object sectionValue))
+                if (root == null || !root.TryGetValue(Strings.Dh(), out object sectionValue))
                 {
                     return Finish(info, false);
                 }
@@ -72,7 +73,7 @@ namespace Codes
                     return Finish(info, false);
                 }
 
-                if (!section.TryGetValue(da.Strings.aq(), out object entryValue))
+                if (!section.TryGetValue(Strings.aq(), out object entryValue))
                 {
                     return Finish(info, false);
                 }
@@ -82,9 +83,9 @@ namespace Codes
                     return Finish(info, false);
                 }
 
-                info.LatestVersion = ReadString(entry, da.Strings.DI());
-                string downloadUrl = ReadString(entry, da.Strings.Di());
-                string releaseNotesUrl = ReadString(entry, da.Strings.DJ());
+                info.LatestVersion = ReadString(entry, Strings.DI());
+                string downloadUrl = ReadString(entry, Strings.Di());
+                string releaseNotesUrl = ReadString(entry, Strings.DJ());
                 // Fallback links set at the start are replaced only by non-blank manifest values.
                 if (!string.IsNullOrWhiteSpace(downloadUrl))
                 {
@@ -139,7 +140,7 @@ namespace Codes
         {
             if (string.IsNullOrWhiteSpace(version))
             {
-                return da.Strings.De();
+                return Strings.De();
             }
 
             // Inputs with one or two dot-separated parts get suffixes appended before parsing.
@@ -148,12 +149,12 @@ namespace Codes
             string[] parts = version.Trim().Split(new char[] { '.' });
             if (parts.Length == 1)
             {
-                return parts[0] + da.Strings.Dj();
+                return parts[0] + Strings.Dj();
             }
 
             if (parts.Length == 2)
             {
-                return parts[0] + da.Strings.cd() + parts[1] + da.Strings.DK();
+                return parts[0] + Strings.cd() + parts[1] + Strings.DK();
             }
 
             return version.Trim();

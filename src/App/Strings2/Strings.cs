@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace App.Strings2 {
+namespace Codes {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	internal class Strings {
 		/// <summary>
@@ -10,8 +10,8 @@ namespace App.Strings2 {
 		/// </summary>
 		internal static byte[] EncodedData;
 		/// <summary>
-		/// There is one slot per accessor, and the slot index equals the number in the accessor's
-		/// name. A null slot means that text has not been decoded yet.
+		/// There is one slot per accessor, and the slot index equals the accessor's place in the name
+		/// sequence A, a, B, b, ... Z, z, AA, Aa, ... A null slot means that text has not been decoded yet.
 		/// </summary>
 		internal static string[] CachedStrings;
 		/// <summary>
@@ -19,7 +19,7 @@ namespace App.Strings2 {
 		/// That is why the unmasking loop below is complete before any accessor can read the table.
 		/// </summary>
 		static Strings() {
-			// 334 slots cover accessors 0 through 333. An accessor numbered 334 or higher would
+			// 334 slots cover accessors A through Dk. An accessor past Dk in the sequence would
 			// throw IndexOutOfRangeException on its first call unless this size is raised too.
 			CachedStrings = new string[334];
 			// The bytes are masked by position, as the loop below shows. A new or changed entry
@@ -1176,1039 +1176,1039 @@ namespace App.Strings2 {
 			CachedStrings[index] = value;
 			return value;
 		}
-		public static string GetString0() {
+		public static string A() {
 			// The ?? operator calls Decode only while the slot is null. Decode never stores null,
 			// so after the first successful call every later call just reads the cache. All the
 			// accessors below follow this pattern.
 			return CachedStrings[0] ?? Decode(0, 0, 15);
 		}
-		public static string GetString1() {
+		public static string a() {
 			// Each range starts where the previous one ends. This one starts at 15 = 0 + 15, and
-			// GetString2 starts at 48 = 15 + 33.
+			// B() starts at 48 = 15 + 33.
 			return CachedStrings[1] ?? Decode(1, 15, 33);
 		}
-		public static string GetString2() {
+		public static string B() {
 			return CachedStrings[2] ?? Decode(2, 48, 11);
 		}
-		public static string GetString3() {
+		public static string b() {
 			return CachedStrings[3] ?? Decode(3, 59, 7);
 		}
-		public static string GetString4() {
+		public static string C() {
 			return CachedStrings[4] ?? Decode(4, 66, 6);
 		}
-		public static string GetString5() {
-			// This is a 64-byte range. GetString6 starts at 136 = 72 + 64.
+		public static string c() {
+			// This is a 64-byte range. D() starts at 136 = 72 + 64.
 			return CachedStrings[5] ?? Decode(5, 72, 64);
 		}
-		public static string GetString6() {
+		public static string D() {
 			return CachedStrings[6] ?? Decode(6, 136, 12);
 		}
-		public static string GetString7() {
+		public static string d() {
 			return CachedStrings[7] ?? Decode(7, 148, 15);
 		}
-		public static string GetString8() {
+		public static string E() {
 			return CachedStrings[8] ?? Decode(8, 163, 4);
 		}
-		public static string GetString9() {
+		public static string e() {
 			// A single byte decodes to one ASCII character when it is below 0x80, and to U+FFFD
 			// otherwise. One-byte ranges therefore can hold only ASCII text.
 			return CachedStrings[9] ?? Decode(9, 167, 1);
 		}
-		public static string GetString10() {
+		public static string F() {
 			return CachedStrings[10] ?? Decode(10, 168, 23);
 		}
-		public static string GetString11() {
+		public static string f() {
 			return CachedStrings[11] ?? Decode(11, 191, 21);
 		}
-		public static string GetString12() {
+		public static string G() {
 			return CachedStrings[12] ?? Decode(12, 212, 32);
 		}
-		public static string GetString13() {
+		public static string g() {
 			return CachedStrings[13] ?? Decode(13, 244, 21);
 		}
-		public static string GetString14() {
-			// This is a one-byte range. GetString15 starts at 266 = 265 + 1.
+		public static string H() {
+			// This is a one-byte range. h() starts at 266 = 265 + 1.
 			return CachedStrings[14] ?? Decode(14, 265, 1);
 		}
-		public static string GetString15() {
+		public static string h() {
 			return CachedStrings[15] ?? Decode(15, 266, 36);
 		}
-		public static string GetString16() {
+		public static string I() {
 			return CachedStrings[16] ?? Decode(16, 302, 33);
 		}
-		public static string GetString17() {
+		public static string i() {
 			return CachedStrings[17] ?? Decode(17, 335, 30);
 		}
-		public static string GetString18() {
+		public static string J() {
 			return CachedStrings[18] ?? Decode(18, 365, 51);
 		}
-		public static string GetString19() {
+		public static string j() {
 			return CachedStrings[19] ?? Decode(19, 416, 20);
 		}
-		public static string GetString20() {
+		public static string K() {
 			return CachedStrings[20] ?? Decode(20, 436, 7);
 		}
-		public static string GetString21() {
+		public static string k() {
 			return CachedStrings[21] ?? Decode(21, 443, 34);
 		}
-		public static string GetString22() {
+		public static string L() {
 			return CachedStrings[22] ?? Decode(22, 477, 48);
 		}
-		public static string GetString23() {
+		public static string l() {
 			return CachedStrings[23] ?? Decode(23, 525, 18);
 		}
-		public static string GetString24() {
+		public static string M() {
 			return CachedStrings[24] ?? Decode(24, 543, 18);
 		}
-		public static string GetString25() {
+		public static string m() {
 			return CachedStrings[25] ?? Decode(25, 561, 16);
 		}
-		public static string GetString26() {
+		public static string N() {
 			return CachedStrings[26] ?? Decode(26, 577, 8);
 		}
-		public static string GetString27() {
+		public static string n() {
 			return CachedStrings[27] ?? Decode(27, 585, 13);
 		}
-		public static string GetString28() {
+		public static string O() {
 			return CachedStrings[28] ?? Decode(28, 598, 12);
 		}
-		public static string GetString29() {
+		public static string o() {
 			return CachedStrings[29] ?? Decode(29, 610, 12);
 		}
-		public static string GetString30() {
+		public static string P() {
 			return CachedStrings[30] ?? Decode(30, 622, 12);
 		}
-		public static string GetString31() {
+		public static string p() {
 			return CachedStrings[31] ?? Decode(31, 634, 9);
 		}
-		public static string GetString32() {
+		public static string Q() {
 			return CachedStrings[32] ?? Decode(32, 643, 15);
 		}
-		public static string GetString33() {
+		public static string q() {
 			return CachedStrings[33] ?? Decode(33, 658, 12);
 		}
-		public static string GetString34() {
+		public static string R() {
 			return CachedStrings[34] ?? Decode(34, 670, 2);
 		}
-		public static string GetString35() {
+		public static string r() {
 			return CachedStrings[35] ?? Decode(35, 672, 9);
 		}
-		public static string GetString36() {
+		public static string S() {
 			return CachedStrings[36] ?? Decode(36, 681, 41);
 		}
-		public static string GetString37() {
+		public static string s() {
 			return CachedStrings[37] ?? Decode(37, 722, 4);
 		}
-		public static string GetString38() {
+		public static string T() {
 			return CachedStrings[38] ?? Decode(38, 726, 11);
 		}
-		public static string GetString39() {
+		public static string t() {
 			return CachedStrings[39] ?? Decode(39, 737, 11);
 		}
-		public static string GetString40() {
+		public static string U() {
 			return CachedStrings[40] ?? Decode(40, 748, 45);
 		}
-		public static string GetString41() {
+		public static string u() {
 			return CachedStrings[41] ?? Decode(41, 793, 4);
 		}
-		public static string GetString42() {
+		public static string V() {
 			return CachedStrings[42] ?? Decode(42, 797, 18);
 		}
-		public static string GetString43() {
+		public static string v() {
 			return CachedStrings[43] ?? Decode(43, 815, 15);
 		}
-		public static string GetString44() {
+		public static string W() {
 			return CachedStrings[44] ?? Decode(44, 830, 14);
 		}
-		public static string GetString45() {
+		public static string w() {
 			return CachedStrings[45] ?? Decode(45, 844, 5);
 		}
-		public static string GetString46() {
+		public static string X() {
 			return CachedStrings[46] ?? Decode(46, 849, 14);
 		}
-		public static string GetString47() {
+		public static string x() {
 			return CachedStrings[47] ?? Decode(47, 863, 11);
 		}
-		public static string GetString48() {
+		public static string Y() {
 			return CachedStrings[48] ?? Decode(48, 874, 16);
 		}
-		public static string GetString49() {
+		public static string y() {
 			return CachedStrings[49] ?? Decode(49, 890, 9);
 		}
-		public static string GetString50() {
+		public static string Z() {
 			return CachedStrings[50] ?? Decode(50, 899, 12);
 		}
-		public static string GetString51() {
+		public static string z() {
 			return CachedStrings[51] ?? Decode(51, 911, 10);
 		}
-		public static string GetString52() {
+		public static string aA() {
 			return CachedStrings[52] ?? Decode(52, 921, 27);
 		}
-		public static string GetString53() {
+		public static string aa() {
 			return CachedStrings[53] ?? Decode(53, 948, 23);
 		}
-		public static string GetString54() {
+		public static string aB() {
 			return CachedStrings[54] ?? Decode(54, 971, 14);
 		}
-		public static string GetString55() {
+		public static string ab() {
 			return CachedStrings[55] ?? Decode(55, 985, 13);
 		}
-		public static string GetString56() {
+		public static string aC() {
 			return CachedStrings[56] ?? Decode(56, 998, 12);
 		}
-		public static string GetString57() {
+		public static string ac() {
 			return CachedStrings[57] ?? Decode(57, 1010, 24);
 		}
-		public static string GetString58() {
+		public static string aD() {
 			return CachedStrings[58] ?? Decode(58, 1034, 7);
 		}
-		public static string GetString59() {
+		public static string ad() {
 			return CachedStrings[59] ?? Decode(59, 1041, 10);
 		}
-		public static string GetString60() {
+		public static string aE() {
 			return CachedStrings[60] ?? Decode(60, 1051, 17);
 		}
-		public static string GetString61() {
+		public static string ae() {
 			return CachedStrings[61] ?? Decode(61, 1068, 10);
 		}
-		public static string GetString62() {
+		public static string aF() {
 			return CachedStrings[62] ?? Decode(62, 1078, 13);
 		}
-		public static string GetString63() {
+		public static string af() {
 			return CachedStrings[63] ?? Decode(63, 1091, 13);
 		}
-		public static string GetString64() {
+		public static string aG() {
 			return CachedStrings[64] ?? Decode(64, 1104, 10);
 		}
-		public static string GetString65() {
+		public static string ag() {
 			return CachedStrings[65] ?? Decode(65, 1114, 12);
 		}
-		public static string GetString66() {
+		public static string aH() {
 			return CachedStrings[66] ?? Decode(66, 1126, 7);
 		}
-		public static string GetString67() {
+		public static string ah() {
 			return CachedStrings[67] ?? Decode(67, 1133, 12);
 		}
-		public static string GetString68() {
+		public static string aI() {
 			return CachedStrings[68] ?? Decode(68, 1145, 11);
 		}
-		public static string GetString69() {
+		public static string ai() {
 			return CachedStrings[69] ?? Decode(69, 1156, 11);
 		}
-		public static string GetString70() {
+		public static string aJ() {
 			return CachedStrings[70] ?? Decode(70, 1167, 9);
 		}
-		public static string GetString71() {
+		public static string aj() {
 			return CachedStrings[71] ?? Decode(71, 1176, 11);
 		}
-		public static string GetString72() {
+		public static string aK() {
 			return CachedStrings[72] ?? Decode(72, 1187, 11);
 		}
-		public static string GetString73() {
+		public static string ak() {
 			return CachedStrings[73] ?? Decode(73, 1198, 11);
 		}
-		public static string GetString74() {
+		public static string aL() {
 			return CachedStrings[74] ?? Decode(74, 1209, 22);
 		}
-		public static string GetString75() {
+		public static string al() {
 			return CachedStrings[75] ?? Decode(75, 1231, 12);
 		}
-		public static string GetString76() {
+		public static string aM() {
 			return CachedStrings[76] ?? Decode(76, 1243, 12);
 		}
-		public static string GetString77() {
+		public static string am() {
 			return CachedStrings[77] ?? Decode(77, 1255, 9);
 		}
-		public static string GetString78() {
+		public static string aN() {
 			return CachedStrings[78] ?? Decode(78, 1264, 9);
 		}
-		public static string GetString79() {
+		public static string an() {
 			return CachedStrings[79] ?? Decode(79, 1273, 11);
 		}
-		public static string GetString80() {
+		public static string aO() {
 			return CachedStrings[80] ?? Decode(80, 1284, 18);
 		}
-		public static string GetString81() {
+		public static string ao() {
 			return CachedStrings[81] ?? Decode(81, 1302, 24);
 		}
-		public static string GetString82() {
+		public static string aP() {
 			return CachedStrings[82] ?? Decode(82, 1326, 11);
 		}
-		public static string GetString83() {
+		public static string ap() {
 			return CachedStrings[83] ?? Decode(83, 1337, 11);
 		}
-		public static string GetString84() {
+		public static string aQ() {
 			return CachedStrings[84] ?? Decode(84, 1348, 7);
 		}
-		public static string GetString85() {
+		public static string aq() {
 			return CachedStrings[85] ?? Decode(85, 1355, 8);
 		}
-		public static string GetString86() {
+		public static string aR() {
 			return CachedStrings[86] ?? Decode(86, 1363, 4);
 		}
-		public static string GetString87() {
+		public static string ar() {
 			return CachedStrings[87] ?? Decode(87, 1367, 26);
 		}
-		public static string GetString88() {
+		public static string aS() {
 			return CachedStrings[88] ?? Decode(88, 1393, 7);
 		}
-		public static string GetString89() {
+		public static string @as() {
 			return CachedStrings[89] ?? Decode(89, 1400, 15);
 		}
-		public static string GetString90() {
+		public static string aT() {
 			return CachedStrings[90] ?? Decode(90, 1415, 21);
 		}
-		public static string GetString91() {
+		public static string at() {
 			return CachedStrings[91] ?? Decode(91, 1436, 39);
 		}
-		public static string GetString92() {
+		public static string aU() {
 			return CachedStrings[92] ?? Decode(92, 1475, 21);
 		}
-		public static string GetString93() {
+		public static string au() {
 			return CachedStrings[93] ?? Decode(93, 1496, 20);
 		}
-		public static string GetString94() {
+		public static string aV() {
 			return CachedStrings[94] ?? Decode(94, 1516, 36);
 		}
-		public static string GetString95() {
+		public static string av() {
 			return CachedStrings[95] ?? Decode(95, 1552, 19);
 		}
-		public static string GetString96() {
+		public static string aW() {
 			return CachedStrings[96] ?? Decode(96, 1571, 12);
 		}
-		public static string GetString97() {
+		public static string aw() {
 			return CachedStrings[97] ?? Decode(97, 1583, 14);
 		}
-		public static string GetString98() {
+		public static string aX() {
 			return CachedStrings[98] ?? Decode(98, 1597, 16);
 		}
-		public static string GetString99() {
+		public static string ax() {
 			return CachedStrings[99] ?? Decode(99, 1613, 15);
 		}
-		public static string GetString100() {
+		public static string aY() {
 			return CachedStrings[100] ?? Decode(100, 1628, 17);
 		}
-		public static string GetString101() {
+		public static string ay() {
 			return CachedStrings[101] ?? Decode(101, 1645, 12);
 		}
-		public static string GetString102() {
+		public static string aZ() {
 			return CachedStrings[102] ?? Decode(102, 1657, 13);
 		}
-		public static string GetString103() {
+		public static string az() {
 			return CachedStrings[103] ?? Decode(103, 1670, 12);
 		}
-		public static string GetString104() {
+		public static string BA() {
 			return CachedStrings[104] ?? Decode(104, 1682, 18);
 		}
-		public static string GetString105() {
+		public static string Ba() {
 			return CachedStrings[105] ?? Decode(105, 1700, 14);
 		}
-		public static string GetString106() {
-			// This is a 54-byte range. GetString107 starts at 1768 = 1714 + 54.
+		public static string BB() {
+			// This is a 54-byte range. Bb() starts at 1768 = 1714 + 54.
 			return CachedStrings[106] ?? Decode(106, 1714, 54);
 		}
-		public static string GetString107() {
+		public static string Bb() {
 			return CachedStrings[107] ?? Decode(107, 1768, 12);
 		}
-		public static string GetString108() {
+		public static string BC() {
 			return CachedStrings[108] ?? Decode(108, 1780, 15);
 		}
-		public static string GetString109() {
+		public static string Bc() {
 			return CachedStrings[109] ?? Decode(109, 1795, 27);
 		}
-		public static string GetString110() {
+		public static string BD() {
 			return CachedStrings[110] ?? Decode(110, 1822, 22);
 		}
-		public static string GetString111() {
+		public static string Bd() {
 			return CachedStrings[111] ?? Decode(111, 1844, 18);
 		}
-		public static string GetString112() {
+		public static string BE() {
 			return CachedStrings[112] ?? Decode(112, 1862, 21);
 		}
-		public static string GetString113() {
+		public static string Be() {
 			return CachedStrings[113] ?? Decode(113, 1883, 24);
 		}
-		public static string GetString114() {
+		public static string BF() {
 			return CachedStrings[114] ?? Decode(114, 1907, 24);
 		}
-		public static string GetString115() {
+		public static string Bf() {
 			return CachedStrings[115] ?? Decode(115, 1931, 11);
 		}
-		public static string GetString116() {
+		public static string BG() {
 			return CachedStrings[116] ?? Decode(116, 1942, 9);
 		}
-		public static string GetString117() {
+		public static string Bg() {
 			return CachedStrings[117] ?? Decode(117, 1951, 9);
 		}
-		public static string GetString118() {
+		public static string BH() {
 			return CachedStrings[118] ?? Decode(118, 1960, 5);
 		}
-		public static string GetString119() {
+		public static string Bh() {
 			return CachedStrings[119] ?? Decode(119, 1965, 21);
 		}
-		public static string GetString120() {
+		public static string BI() {
 			return CachedStrings[120] ?? Decode(120, 1986, 21);
 		}
-		public static string GetString121() {
+		public static string Bi() {
 			return CachedStrings[121] ?? Decode(121, 2007, 23);
 		}
-		public static string GetString122() {
+		public static string BJ() {
 			return CachedStrings[122] ?? Decode(122, 2030, 28);
 		}
-		public static string GetString123() {
+		public static string Bj() {
 			return CachedStrings[123] ?? Decode(123, 2058, 4);
 		}
-		public static string GetString124() {
+		public static string BK() {
 			return CachedStrings[124] ?? Decode(124, 2062, 16);
 		}
-		public static string GetString125() {
+		public static string Bk() {
 			return CachedStrings[125] ?? Decode(125, 2078, 13);
 		}
-		public static string GetString126() {
+		public static string BL() {
 			return CachedStrings[126] ?? Decode(126, 2091, 5);
 		}
-		public static string GetString127() {
+		public static string Bl() {
 			return CachedStrings[127] ?? Decode(127, 2096, 7);
 		}
-		public static string GetString128() {
+		public static string BM() {
 			return CachedStrings[128] ?? Decode(128, 2103, 7);
 		}
-		public static string GetString129() {
+		public static string Bm() {
 			return CachedStrings[129] ?? Decode(129, 2110, 5);
 		}
-		public static string GetString130() {
+		public static string BN() {
 			return CachedStrings[130] ?? Decode(130, 2115, 9);
 		}
-		public static string GetString131() {
+		public static string Bn() {
 			return CachedStrings[131] ?? Decode(131, 2124, 8);
 		}
-		public static string GetString132() {
+		public static string BO() {
 			return CachedStrings[132] ?? Decode(132, 2132, 12);
 		}
-		public static string GetString133() {
+		public static string Bo() {
 			return CachedStrings[133] ?? Decode(133, 2144, 12);
 		}
-		public static string GetString134() {
+		public static string BP() {
 			return CachedStrings[134] ?? Decode(134, 2156, 11);
 		}
-		public static string GetString135() {
+		public static string Bp() {
 			return CachedStrings[135] ?? Decode(135, 2167, 13);
 		}
-		public static string GetString136() {
+		public static string BQ() {
 			return CachedStrings[136] ?? Decode(136, 2180, 14);
 		}
-		public static string GetString137() {
+		public static string Bq() {
 			return CachedStrings[137] ?? Decode(137, 2194, 15);
 		}
-		public static string GetString138() {
+		public static string BR() {
 			return CachedStrings[138] ?? Decode(138, 2209, 13);
 		}
-		public static string GetString139() {
+		public static string Br() {
 			return CachedStrings[139] ?? Decode(139, 2222, 13);
 		}
-		public static string GetString140() {
+		public static string BS() {
 			return CachedStrings[140] ?? Decode(140, 2235, 11);
 		}
-		public static string GetString141() {
+		public static string Bs() {
 			return CachedStrings[141] ?? Decode(141, 2246, 15);
 		}
-		public static string GetString142() {
+		public static string BT() {
 			return CachedStrings[142] ?? Decode(142, 2261, 11);
 		}
-		public static string GetString143() {
+		public static string Bt() {
 			return CachedStrings[143] ?? Decode(143, 2272, 2);
 		}
-		public static string GetString144() {
-			// This is a one-byte range. It is followed by the empty range of GetString145 at 2275
+		public static string BU() {
+			// This is a one-byte range. It is followed by the empty range of Bu() at 2275
 			// = 2274 + 1.
 			return CachedStrings[144] ?? Decode(144, 2274, 1);
 		}
-		public static string GetString145() {
+		public static string Bu() {
 			// A zero-length range makes Encoding.GetString return an empty string, not null, so
 			// the slot is filled and later calls skip Decode.
 			return CachedStrings[145] ?? Decode(145, 2275, 0);
 		}
-		public static string GetString146() {
-			// This range starts at the same offset as GetString145, because GetString145 takes
+		public static string BV() {
+			// This range starts at the same offset as Bu(), because Bu() takes
 			// zero bytes.
 			return CachedStrings[146] ?? Decode(146, 2275, 1);
 		}
-		public static string GetString147() {
+		public static string Bv() {
 			return CachedStrings[147] ?? Decode(147, 2276, 17);
 		}
-		public static string GetString148() {
+		public static string BW() {
 			return CachedStrings[148] ?? Decode(148, 2293, 24);
 		}
-		public static string GetString149() {
+		public static string Bw() {
 			return CachedStrings[149] ?? Decode(149, 2317, 16);
 		}
-		public static string GetString150() {
+		public static string BX() {
 			return CachedStrings[150] ?? Decode(150, 2333, 9);
 		}
-		public static string GetString151() {
+		public static string Bx() {
 			return CachedStrings[151] ?? Decode(151, 2342, 5);
 		}
-		public static string GetString152() {
+		public static string BY() {
 			return CachedStrings[152] ?? Decode(152, 2347, 18);
 		}
-		public static string GetString153() {
+		public static string By() {
 			return CachedStrings[153] ?? Decode(153, 2365, 13);
 		}
-		public static string GetString154() {
+		public static string BZ() {
 			return CachedStrings[154] ?? Decode(154, 2378, 6);
 		}
-		public static string GetString155() {
+		public static string Bz() {
 			return CachedStrings[155] ?? Decode(155, 2384, 15);
 		}
-		public static string GetString156() {
+		public static string bA() {
 			return CachedStrings[156] ?? Decode(156, 2399, 12);
 		}
-		public static string GetString157() {
+		public static string ba() {
 			return CachedStrings[157] ?? Decode(157, 2411, 24);
 		}
-		public static string GetString158() {
+		public static string bB() {
 			return CachedStrings[158] ?? Decode(158, 2435, 16);
 		}
-		public static string GetString159() {
+		public static string bb() {
 			return CachedStrings[159] ?? Decode(159, 2451, 9);
 		}
-		public static string GetString160() {
+		public static string bC() {
 			return CachedStrings[160] ?? Decode(160, 2460, 20);
 		}
-		public static string GetString161() {
+		public static string bc() {
 			return CachedStrings[161] ?? Decode(161, 2480, 17);
 		}
-		public static string GetString162() {
+		public static string bD() {
 			return CachedStrings[162] ?? Decode(162, 2497, 9);
 		}
-		public static string GetString163() {
+		public static string bd() {
 			return CachedStrings[163] ?? Decode(163, 2506, 15);
 		}
-		public static string GetString164() {
+		public static string bE() {
 			return CachedStrings[164] ?? Decode(164, 2521, 6);
 		}
-		public static string GetString165() {
+		public static string be() {
 			return CachedStrings[165] ?? Decode(165, 2527, 6);
 		}
-		public static string GetString166() {
+		public static string bF() {
 			return CachedStrings[166] ?? Decode(166, 2533, 15);
 		}
-		public static string GetString167() {
+		public static string bf() {
 			return CachedStrings[167] ?? Decode(167, 2548, 7);
 		}
-		public static string GetString168() {
+		public static string bG() {
 			return CachedStrings[168] ?? Decode(168, 2555, 8);
 		}
-		public static string GetString169() {
+		public static string bg() {
 			return CachedStrings[169] ?? Decode(169, 2563, 9);
 		}
-		public static string GetString170() {
+		public static string bH() {
 			return CachedStrings[170] ?? Decode(170, 2572, 9);
 		}
-		public static string GetString171() {
+		public static string bh() {
 			return CachedStrings[171] ?? Decode(171, 2581, 6);
 		}
-		public static string GetString172() {
+		public static string bI() {
 			return CachedStrings[172] ?? Decode(172, 2587, 6);
 		}
-		public static string GetString173() {
+		public static string bi() {
 			return CachedStrings[173] ?? Decode(173, 2593, 14);
 		}
-		public static string GetString174() {
+		public static string bJ() {
 			return CachedStrings[174] ?? Decode(174, 2607, 7);
 		}
-		public static string GetString175() {
+		public static string bj() {
 			return CachedStrings[175] ?? Decode(175, 2614, 14);
 		}
-		public static string GetString176() {
+		public static string bK() {
 			return CachedStrings[176] ?? Decode(176, 2628, 12);
 		}
-		public static string GetString177() {
+		public static string bk() {
 			return CachedStrings[177] ?? Decode(177, 2640, 7);
 		}
-		public static string GetString178() {
+		public static string bL() {
 			return CachedStrings[178] ?? Decode(178, 2647, 15);
 		}
-		public static string GetString179() {
+		public static string bl() {
 			return CachedStrings[179] ?? Decode(179, 2662, 8);
 		}
-		public static string GetString180() {
+		public static string bM() {
 			return CachedStrings[180] ?? Decode(180, 2670, 10);
 		}
-		public static string GetString181() {
+		public static string bm() {
 			return CachedStrings[181] ?? Decode(181, 2680, 8);
 		}
-		public static string GetString182() {
-			// This is a one-byte range. GetString183 starts at 2689 = 2688 + 1.
+		public static string bN() {
+			// This is a one-byte range. bn() starts at 2689 = 2688 + 1.
 			return CachedStrings[182] ?? Decode(182, 2688, 1);
 		}
-		public static string GetString183() {
+		public static string bn() {
 			return CachedStrings[183] ?? Decode(183, 2689, 19);
 		}
-		public static string GetString184() {
+		public static string bO() {
 			return CachedStrings[184] ?? Decode(184, 2708, 10);
 		}
-		public static string GetString185() {
+		public static string bo() {
 			return CachedStrings[185] ?? Decode(185, 2718, 39);
 		}
-		public static string GetString186() {
+		public static string bP() {
 			return CachedStrings[186] ?? Decode(186, 2757, 11);
 		}
-		public static string GetString187() {
+		public static string bp() {
 			return CachedStrings[187] ?? Decode(187, 2768, 40);
 		}
-		public static string GetString188() {
+		public static string bQ() {
 			return CachedStrings[188] ?? Decode(188, 2808, 12);
 		}
-		public static string GetString189() {
-			// This is a one-byte range. GetString190 starts at 2821 = 2820 + 1.
+		public static string bq() {
+			// This is a one-byte range. bR() starts at 2821 = 2820 + 1.
 			return CachedStrings[189] ?? Decode(189, 2820, 1);
 		}
-		public static string GetString190() {
+		public static string bR() {
 			return CachedStrings[190] ?? Decode(190, 2821, 13);
 		}
-		public static string GetString191() {
+		public static string br() {
 			return CachedStrings[191] ?? Decode(191, 2834, 2);
 		}
-		public static string GetString192() {
+		public static string bS() {
 			return CachedStrings[192] ?? Decode(192, 2836, 3);
 		}
-		public static string GetString193() {
+		public static string bs() {
 			return CachedStrings[193] ?? Decode(193, 2839, 2);
 		}
-		public static string GetString194() {
+		public static string bT() {
 			return CachedStrings[194] ?? Decode(194, 2841, 31);
 		}
-		public static string GetString195() {
+		public static string bt() {
 			return CachedStrings[195] ?? Decode(195, 2872, 11);
 		}
-		public static string GetString196() {
+		public static string bU() {
 			return CachedStrings[196] ?? Decode(196, 2883, 21);
 		}
-		public static string GetString197() {
+		public static string bu() {
 			return CachedStrings[197] ?? Decode(197, 2904, 10);
 		}
-		public static string GetString198() {
+		public static string bV() {
 			return CachedStrings[198] ?? Decode(198, 2914, 9);
 		}
-		public static string GetString199() {
+		public static string bv() {
 			return CachedStrings[199] ?? Decode(199, 2923, 4);
 		}
-		public static string GetString200() {
+		public static string bW() {
 			return CachedStrings[200] ?? Decode(200, 2927, 7);
 		}
-		public static string GetString201() {
+		public static string bw() {
 			return CachedStrings[201] ?? Decode(201, 2934, 4);
 		}
-		public static string GetString202() {
+		public static string bX() {
 			return CachedStrings[202] ?? Decode(202, 2938, 4);
 		}
-		public static string GetString203() {
+		public static string bx() {
 			return CachedStrings[203] ?? Decode(203, 2942, 5);
 		}
-		public static string GetString204() {
+		public static string bY() {
 			return CachedStrings[204] ?? Decode(204, 2947, 2);
 		}
-		public static string GetString205() {
-			// This is a one-byte range. GetString206 starts at 2950 = 2949 + 1.
+		public static string by() {
+			// This is a one-byte range. bZ() starts at 2950 = 2949 + 1.
 			return CachedStrings[205] ?? Decode(205, 2949, 1);
 		}
-		public static string GetString206() {
+		public static string bZ() {
 			return CachedStrings[206] ?? Decode(206, 2950, 37);
 		}
-		public static string GetString207() {
+		public static string bz() {
 			return CachedStrings[207] ?? Decode(207, 2987, 9);
 		}
-		public static string GetString208() {
+		public static string CA() {
 			return CachedStrings[208] ?? Decode(208, 2996, 44);
 		}
-		public static string GetString209() {
+		public static string Ca() {
 			return CachedStrings[209] ?? Decode(209, 3040, 6);
 		}
-		public static string GetString210() {
+		public static string CB() {
 			return CachedStrings[210] ?? Decode(210, 3046, 6);
 		}
-		public static string GetString211() {
+		public static string Cb() {
 			return CachedStrings[211] ?? Decode(211, 3052, 6);
 		}
-		public static string GetString212() {
+		public static string CC() {
 			return CachedStrings[212] ?? Decode(212, 3058, 6);
 		}
-		public static string GetString213() {
+		public static string Cc() {
 			return CachedStrings[213] ?? Decode(213, 3064, 6);
 		}
-		public static string GetString214() {
+		public static string CD() {
 			return CachedStrings[214] ?? Decode(214, 3070, 6);
 		}
-		public static string GetString215() {
+		public static string Cd() {
 			return CachedStrings[215] ?? Decode(215, 3076, 6);
 		}
-		public static string GetString216() {
-			// GetString209 through GetString216 are eight 6-byte ranges from 3040 to 3087.
+		public static string CE() {
+			// Ca() through CE() are eight 6-byte ranges from 3040 to 3087.
 			// Changing the length of any one of them moves the offsets of every accessor after it.
 			return CachedStrings[216] ?? Decode(216, 3082, 6);
 		}
-		public static string GetString217() {
+		public static string Ce() {
 			return CachedStrings[217] ?? Decode(217, 3088, 11);
 		}
-		public static string GetString218() {
+		public static string CF() {
 			return CachedStrings[218] ?? Decode(218, 3099, 11);
 		}
-		public static string GetString219() {
+		public static string Cf() {
 			return CachedStrings[219] ?? Decode(219, 3110, 9);
 		}
-		public static string GetString220() {
+		public static string CG() {
 			return CachedStrings[220] ?? Decode(220, 3119, 10);
 		}
-		public static string GetString221() {
+		public static string Cg() {
 			return CachedStrings[221] ?? Decode(221, 3129, 7);
 		}
-		public static string GetString222() {
+		public static string CH() {
 			return CachedStrings[222] ?? Decode(222, 3136, 9);
 		}
-		public static string GetString223() {
+		public static string Ch() {
 			return CachedStrings[223] ?? Decode(223, 3145, 9);
 		}
-		public static string GetString224() {
+		public static string CI() {
 			return CachedStrings[224] ?? Decode(224, 3154, 8);
 		}
-		public static string GetString225() {
+		public static string Ci() {
 			return CachedStrings[225] ?? Decode(225, 3162, 14);
 		}
-		public static string GetString226() {
+		public static string CJ() {
 			return CachedStrings[226] ?? Decode(226, 3176, 8);
 		}
-		public static string GetString227() {
-			// This is a one-byte range. GetString228 starts at 3185 = 3184 + 1.
+		public static string Cj() {
+			// This is a one-byte range. CK() starts at 3185 = 3184 + 1.
 			return CachedStrings[227] ?? Decode(227, 3184, 1);
 		}
-		public static string GetString228() {
+		public static string CK() {
 			return CachedStrings[228] ?? Decode(228, 3185, 5);
 		}
-		public static string GetString229() {
+		public static string Ck() {
 			return CachedStrings[229] ?? Decode(229, 3190, 8);
 		}
-		public static string GetString230() {
+		public static string CL() {
 			return CachedStrings[230] ?? Decode(230, 3198, 6);
 		}
-		public static string GetString231() {
+		public static string Cl() {
 			return CachedStrings[231] ?? Decode(231, 3204, 4);
 		}
-		public static string GetString232() {
+		public static string CM() {
 			return CachedStrings[232] ?? Decode(232, 3208, 8);
 		}
-		public static string GetString233() {
+		public static string Cm() {
 			return CachedStrings[233] ?? Decode(233, 3216, 4);
 		}
-		public static string GetString234() {
+		public static string CN() {
 			return CachedStrings[234] ?? Decode(234, 3220, 3);
 		}
-		public static string GetString235() {
+		public static string Cn() {
 			return CachedStrings[235] ?? Decode(235, 3223, 4);
 		}
-		public static string GetString236() {
+		public static string CO() {
 			return CachedStrings[236] ?? Decode(236, 3227, 4);
 		}
-		public static string GetString237() {
+		public static string Co() {
 			return CachedStrings[237] ?? Decode(237, 3231, 9);
 		}
-		public static string GetString238() {
+		public static string CP() {
 			return CachedStrings[238] ?? Decode(238, 3240, 2);
 		}
-		public static string GetString239() {
+		public static string Cp() {
 			return CachedStrings[239] ?? Decode(239, 3242, 7);
 		}
-		public static string GetString240() {
+		public static string CQ() {
 			return CachedStrings[240] ?? Decode(240, 3249, 5);
 		}
-		public static string GetString241() {
+		public static string Cq() {
 			return CachedStrings[241] ?? Decode(241, 3254, 10);
 		}
-		public static string GetString242() {
+		public static string CR() {
 			return CachedStrings[242] ?? Decode(242, 3264, 4);
 		}
-		public static string GetString243() {
+		public static string Cr() {
 			return CachedStrings[243] ?? Decode(243, 3268, 9);
 		}
-		public static string GetString244() {
+		public static string CS() {
 			return CachedStrings[244] ?? Decode(244, 3277, 6);
 		}
-		public static string GetString245() {
+		public static string Cs() {
 			return CachedStrings[245] ?? Decode(245, 3283, 3);
 		}
-		public static string GetString246() {
+		public static string CT() {
 			return CachedStrings[246] ?? Decode(246, 3286, 6);
 		}
-		public static string GetString247() {
+		public static string Ct() {
 			return CachedStrings[247] ?? Decode(247, 3292, 3);
 		}
-		public static string GetString248() {
+		public static string CU() {
 			return CachedStrings[248] ?? Decode(248, 3295, 3);
 		}
-		public static string GetString249() {
+		public static string Cu() {
 			return CachedStrings[249] ?? Decode(249, 3298, 5);
 		}
-		public static string GetString250() {
+		public static string CV() {
 			return CachedStrings[250] ?? Decode(250, 3303, 6);
 		}
-		public static string GetString251() {
+		public static string Cv() {
 			return CachedStrings[251] ?? Decode(251, 3309, 9);
 		}
-		public static string GetString252() {
+		public static string CW() {
 			return CachedStrings[252] ?? Decode(252, 3318, 4);
 		}
-		public static string GetString253() {
+		public static string Cw() {
 			return CachedStrings[253] ?? Decode(253, 3322, 3);
 		}
-		public static string GetString254() {
+		public static string CX() {
 			return CachedStrings[254] ?? Decode(254, 3325, 6);
 		}
-		public static string GetString255() {
+		public static string Cx() {
 			return CachedStrings[255] ?? Decode(255, 3331, 8);
 		}
-		public static string GetString256() {
+		public static string CY() {
 			return CachedStrings[256] ?? Decode(256, 3339, 11);
 		}
-		public static string GetString257() {
+		public static string Cy() {
 			return CachedStrings[257] ?? Decode(257, 3350, 5);
 		}
-		public static string GetString258() {
+		public static string CZ() {
 			return CachedStrings[258] ?? Decode(258, 3355, 5);
 		}
-		public static string GetString259() {
+		public static string Cz() {
 			return CachedStrings[259] ?? Decode(259, 3360, 5);
 		}
-		public static string GetString260() {
+		public static string cA() {
 			return CachedStrings[260] ?? Decode(260, 3365, 7);
 		}
-		public static string GetString261() {
+		public static string ca() {
 			return CachedStrings[261] ?? Decode(261, 3372, 10);
 		}
-		public static string GetString262() {
-			// GetString262 and GetString264 to GetString273 are one-byte ranges, and each decodes
+		public static string cB() {
+			// cB() and cC() to cg() are one-byte ranges, and each decodes
 			// to at most one character.
 			return CachedStrings[262] ?? Decode(262, 3382, 1);
 		}
-		public static string GetString263() {
+		public static string cb() {
 			return CachedStrings[263] ?? Decode(263, 3383, 4);
 		}
-		public static string GetString264() {
+		public static string cC() {
 			return CachedStrings[264] ?? Decode(264, 3387, 1);
 		}
-		public static string GetString265() {
+		public static string cc() {
 			return CachedStrings[265] ?? Decode(265, 3388, 1);
 		}
-		public static string GetString266() {
+		public static string cD() {
 			return CachedStrings[266] ?? Decode(266, 3389, 1);
 		}
-		public static string GetString267() {
+		public static string cd() {
 			return CachedStrings[267] ?? Decode(267, 3390, 1);
 		}
-		public static string GetString268() {
+		public static string cE() {
 			return CachedStrings[268] ?? Decode(268, 3391, 1);
 		}
-		public static string GetString269() {
+		public static string ce() {
 			return CachedStrings[269] ?? Decode(269, 3392, 1);
 		}
-		public static string GetString270() {
+		public static string cF() {
 			return CachedStrings[270] ?? Decode(270, 3393, 1);
 		}
-		public static string GetString271() {
+		public static string cf() {
 			return CachedStrings[271] ?? Decode(271, 3394, 1);
 		}
-		public static string GetString272() {
+		public static string cG() {
 			return CachedStrings[272] ?? Decode(272, 3395, 1);
 		}
-		public static string GetString273() {
+		public static string cg() {
 			return CachedStrings[273] ?? Decode(273, 3396, 1);
 		}
-		public static string GetString274() {
+		public static string cH() {
 			// After the run of one-byte ranges ending at 3396, this two-byte range starts at 3397
 			// = 3396 + 1.
 			return CachedStrings[274] ?? Decode(274, 3397, 2);
 		}
-		public static string GetString275() {
+		public static string ch() {
 			return CachedStrings[275] ?? Decode(275, 3399, 5);
 		}
-		public static string GetString276() {
+		public static string cI() {
 			return CachedStrings[276] ?? Decode(276, 3404, 6);
 		}
-		public static string GetString277() {
+		public static string ci() {
 			return CachedStrings[277] ?? Decode(277, 3410, 4);
 		}
-		public static string GetString278() {
+		public static string cJ() {
 			return CachedStrings[278] ?? Decode(278, 3414, 4);
 		}
-		public static string GetString279() {
+		public static string cj() {
 			return CachedStrings[279] ?? Decode(279, 3418, 4);
 		}
-		public static string GetString280() {
+		public static string cK() {
 			return CachedStrings[280] ?? Decode(280, 3422, 4);
 		}
-		public static string GetString281() {
+		public static string ck() {
 			return CachedStrings[281] ?? Decode(281, 3426, 4);
 		}
-		public static string GetString282() {
+		public static string cL() {
 			return CachedStrings[282] ?? Decode(282, 3430, 7);
 		}
-		public static string GetString283() {
+		public static string cl() {
 			return CachedStrings[283] ?? Decode(283, 3437, 7);
 		}
-		public static string GetString284() {
+		public static string cM() {
 			return CachedStrings[284] ?? Decode(284, 3444, 5);
 		}
-		public static string GetString285() {
+		public static string cm() {
 			return CachedStrings[285] ?? Decode(285, 3449, 5);
 		}
-		public static string GetString286() {
+		public static string cN() {
 			return CachedStrings[286] ?? Decode(286, 3454, 3);
 		}
-		public static string GetString287() {
+		public static string cn() {
 			return CachedStrings[287] ?? Decode(287, 3457, 3);
 		}
-		public static string GetString288() {
+		public static string cO() {
 			return CachedStrings[288] ?? Decode(288, 3460, 10);
 		}
-		public static string GetString289() {
+		public static string co() {
 			return CachedStrings[289] ?? Decode(289, 3470, 9);
 		}
-		public static string GetString290() {
+		public static string cP() {
 			return CachedStrings[290] ?? Decode(290, 3479, 8);
 		}
-		public static string GetString291() {
-			// This is a one-byte range. GetString292 starts at 3488 = 3487 + 1.
+		public static string cp() {
+			// This is a one-byte range. cQ() starts at 3488 = 3487 + 1.
 			return CachedStrings[291] ?? Decode(291, 3487, 1);
 		}
-		public static string GetString292() {
+		public static string cQ() {
 			return CachedStrings[292] ?? Decode(292, 3488, 17);
 		}
-		public static string GetString293() {
+		public static string cq() {
 			return CachedStrings[293] ?? Decode(293, 3505, 13);
 		}
-		public static string GetString294() {
+		public static string cR() {
 			return CachedStrings[294] ?? Decode(294, 3518, 12);
 		}
-		public static string GetString295() {
+		public static string cr() {
 			return CachedStrings[295] ?? Decode(295, 3530, 16);
 		}
-		public static string GetString296() {
+		public static string cS() {
 			return CachedStrings[296] ?? Decode(296, 3546, 12);
 		}
-		public static string GetString297() {
+		public static string cs() {
 			return CachedStrings[297] ?? Decode(297, 3558, 11);
 		}
-		public static string GetString298() {
-			// This is a one-byte range. GetString299 starts at 3570 = 3569 + 1.
+		public static string cT() {
+			// This is a one-byte range. ct() starts at 3570 = 3569 + 1.
 			return CachedStrings[298] ?? Decode(298, 3569, 1);
 		}
-		public static string GetString299() {
+		public static string ct() {
 			return CachedStrings[299] ?? Decode(299, 3570, 2);
 		}
-		public static string GetString300() {
+		public static string cU() {
 			return CachedStrings[300] ?? Decode(300, 3572, 19);
 		}
-		public static string GetString301() {
+		public static string cu() {
 			return CachedStrings[301] ?? Decode(301, 3591, 14);
 		}
-		public static string GetString302() {
+		public static string cV() {
 			return CachedStrings[302] ?? Decode(302, 3605, 16);
 		}
-		public static string GetString303() {
+		public static string cv() {
 			return CachedStrings[303] ?? Decode(303, 3621, 13);
 		}
-		public static string GetString304() {
+		public static string cW() {
 			return CachedStrings[304] ?? Decode(304, 3634, 17);
 		}
-		public static string GetString305() {
+		public static string cw() {
 			return CachedStrings[305] ?? Decode(305, 3651, 16);
 		}
-		public static string GetString306() {
-			// This is a one-byte range between longer ones. GetString307 starts at 3668 = 3667 +
+		public static string cX() {
+			// This is a one-byte range between longer ones. cx() starts at 3668 = 3667 +
 			// 1.
 			return CachedStrings[306] ?? Decode(306, 3667, 1);
 		}
-		public static string GetString307() {
+		public static string cx() {
 			return CachedStrings[307] ?? Decode(307, 3668, 33);
 		}
-		public static string GetString308() {
+		public static string cY() {
 			return CachedStrings[308] ?? Decode(308, 3701, 48);
 		}
-		public static string GetString309() {
-			// This is a 50-byte range. GetString310 starts at 3799 = 3749 + 50.
+		public static string cy() {
+			// This is a 50-byte range. cZ() starts at 3799 = 3749 + 50.
 			return CachedStrings[309] ?? Decode(309, 3749, 50);
 		}
-		public static string GetString310() {
+		public static string cZ() {
 			return CachedStrings[310] ?? Decode(310, 3799, 45);
 		}
-		public static string GetString311() {
+		public static string cz() {
 			return CachedStrings[311] ?? Decode(311, 3844, 13);
 		}
-		public static string GetString312() {
+		public static string DA() {
 			return CachedStrings[312] ?? Decode(312, 3857, 27);
 		}
-		public static string GetString313() {
+		public static string Da() {
 			return CachedStrings[313] ?? Decode(313, 3884, 32);
 		}
-		public static string GetString314() {
-			// This is the longest range, at 85 bytes. GetString315 starts at 4001 = 3916 + 85.
+		public static string DB() {
+			// This is the longest range, at 85 bytes. Db() starts at 4001 = 3916 + 85.
 			return CachedStrings[314] ?? Decode(314, 3916, 85);
 		}
-		public static string GetString315() {
-			// This is an 81-byte range. GetString316 starts at 4082 = 4001 + 81.
+		public static string Db() {
+			// This is an 81-byte range. DC() starts at 4082 = 4001 + 81.
 			return CachedStrings[315] ?? Decode(315, 4001, 81);
 		}
-		public static string GetString316() {
+		public static string DC() {
 			return CachedStrings[316] ?? Decode(316, 4082, 33);
 		}
-		public static string GetString317() {
+		public static string Dc() {
 			return CachedStrings[317] ?? Decode(317, 4115, 35);
 		}
-		public static string GetString318() {
+		public static string DD() {
 			return CachedStrings[318] ?? Decode(318, 4150, 39);
 		}
-		public static string GetString319() {
+		public static string Dd() {
 			return CachedStrings[319] ?? Decode(319, 4189, 18);
 		}
-		public static string GetString320() {
+		public static string DE() {
 			return CachedStrings[320] ?? Decode(320, 4207, 41);
 		}
-		public static string GetString321() {
+		public static string De() {
 			return CachedStrings[321] ?? Decode(321, 4248, 5);
 		}
-		public static string GetString322() {
+		public static string DF() {
 			return CachedStrings[322] ?? Decode(322, 4253, 11);
 		}
-		public static string GetString323() {
+		public static string Df() {
 			return CachedStrings[323] ?? Decode(323, 4264, 33);
 		}
-		public static string GetString324() {
+		public static string DG() {
 			return CachedStrings[324] ?? Decode(324, 4297, 47);
 		}
-		public static string GetString325() {
+		public static string Dg() {
 			return CachedStrings[325] ?? Decode(325, 4344, 40);
 		}
-		public static string GetString326() {
+		public static string DH() {
 			return CachedStrings[326] ?? Decode(326, 4384, 13);
 		}
-		public static string GetString327() {
+		public static string Dh() {
 			return CachedStrings[327] ?? Decode(327, 4397, 8);
 		}
-		public static string GetString328() {
+		public static string DI() {
 			return CachedStrings[328] ?? Decode(328, 4405, 7);
 		}
-		public static string GetString329() {
+		public static string Di() {
 			return CachedStrings[329] ?? Decode(329, 4412, 4);
 		}
-		public static string GetString330() {
+		public static string DJ() {
 			return CachedStrings[330] ?? Decode(330, 4416, 8);
 		}
-		public static string GetString331() {
+		public static string Dj() {
 			return CachedStrings[331] ?? Decode(331, 4424, 4);
 		}
-		public static string GetString332() {
+		public static string DK() {
 			return CachedStrings[332] ?? Decode(332, 4428, 2);
 		}
-		public static string GetString333() {
+		public static string Dk() {
 			// This is the highest byte range read, ending at 4430 + 26 = 4456. The table must hold
 			// at least 4456 bytes, or this call throws.
 			return CachedStrings[333] ?? Decode(333, 4430, 26);

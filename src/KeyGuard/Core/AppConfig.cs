@@ -48,10 +48,10 @@ namespace KeyGuard.Core
             AutoReleaseMinutes = 0;
             StartWithWindows = false;
             Language = Strings.s();
-            BlockKeyList = ReservedHotkeys.DefaultHotkeys();
+            BlockKeyList = ReservedHotkeys.DefaultHotkeys;
             GuardWasActive = false;
             GlobalPassEnabled = true;
-            PassKeyList = KeyTable.NormalizeCombos(KeyTable.ListKeyNames());
+            PassKeyList = KeyTable.NormalizeCombos(KeyTable.ListKeyNames);
             TrialStartUtc = null;
             TrialDaysUsed = 0;
             LicenseKey = null;
@@ -88,7 +88,7 @@ namespace KeyGuard.Core
             }
             // Normalised on every load, so duplicates or differently written combos from older
             // files collapse to one canonical form.
-            if (config.PassKeyList == null) config.PassKeyList = KeyTable.NormalizeCombos(KeyTable.ListKeyNames());
+            if (config.PassKeyList == null) config.PassKeyList = KeyTable.NormalizeCombos(KeyTable.ListKeyNames);
             else config.PassKeyList = KeyTable.NormalizeCombos(config.PassKeyList);
 
             // Versions 4 to 7 carry no data change; only the version number advances.
@@ -124,7 +124,7 @@ namespace KeyGuard.Core
             }
             // Runs after the v8 step, so a migrated list is also filtered of reserved hotkeys; a
             // still-missing list falls back to the default hotkeys.
-            config.BlockKeyList = config.BlockKeyList == null ? ReservedHotkeys.DefaultHotkeys() : ReservedHotkeys.FilterReserved(config.BlockKeyList);
+            config.BlockKeyList = config.BlockKeyList == null ? ReservedHotkeys.DefaultHotkeys : ReservedHotkeys.FilterReserved(config.BlockKeyList);
 
             /* v8 → v9: 자동 해제 60분을 사용 안 함으로 변경. */
             if (config.Version < 9)

@@ -1,4 +1,5 @@
 using System;
+using Codes;
 using KeyGuard.Localization;
 
 namespace KeyGuard.Core

@@ -44,7 +44,7 @@ namespace KeyGuard.UI
             BuildLanguageOptions();
             LoadState();
             _loading = false;
-            AboutVersionText.Text = Lang.Translate("About_Version", UpdateService.FormatAppVersion());
+            AboutVersionText.Text = Lang.Translate("About_Version", UpdateService.FormatAppVersion);
             SiteLinkRun.Text = ShortUrl("https://tools.softvendor.example/keyguard");
             Loaded += OnLoaded;
         }
@@ -143,7 +143,7 @@ namespace KeyGuard.UI
 
             TxtBuiltIn.Text = string.Join(
                 Lang.IsChinese ? "、" : ", ",
-                KeyFilter.ReservedNames().OrderBy(n => n, StringComparer.OrdinalIgnoreCase));
+                KeyFilter.ReservedNames.OrderBy(n => n, StringComparer.OrdinalIgnoreCase));
 
             TxtEmail.Text = Config.LicenseEmail ?? string.Empty;
             UpdateLicenseUi();
@@ -208,10 +208,10 @@ namespace KeyGuard.UI
         /// </summary>
         private void UpdateLicenseUi()
         {
-            var license = LicenseService.GetLicense(Config);
-            TxtLicenseState.Text = license.LicenseeEmail();
+            var license = LicenseService.GetStatus(Config);
+            TxtLicenseState.Text = license.LicenseeEmail;
 
-            bool active = license.State() == Mode.Paused;
+            bool active = license.State == Mode.Paused;
             BtnActivate.IsEnabled = !active;
             TxtCode.IsEnabled = !active;
             ApplyEmailLock(active);
@@ -280,7 +280,7 @@ namespace KeyGuard.UI
             if (Config.BlacklistMode == black) return;
 
             // 切换模式前先停止防护
-            if (Guard != null && Guard.IsActive()) Guard.Disable("切换模式");
+            if (Guard != null && Guard.IsActive) Guard.Release("切换模式");
 
             Config.BlacklistMode = black;
             ConfigStorage.Save(Config);
@@ -396,7 +396,7 @@ namespace KeyGuard.UI
                 System.Windows.MessageBoxResult.No);
             if (res != System.Windows.MessageBoxResult.Yes) return;
 
-            Config.PassKeyList = KeyTable.NormalizeCombos(KeyTable.ListKeyNames());
+            Config.PassKeyList = KeyTable.NormalizeCombos(KeyTable.ListKeyNames);
             PersistPassKeys();
         }
 
@@ -512,7 +512,7 @@ namespace KeyGuard.UI
 
         private static string DescribeStartupFailure()
         {
-            switch (StartupManager.State())
+            switch (StartupManager.State)
             {
                 case Priority.Medium:
                     return Lang.Get("Settings_StartupByUser");
@@ -696,28 +696,28 @@ namespace KeyGuard.UI
 
             CheckUpdateButton.IsEnabled = true;
 
-            if (info.HasError())
+            if (info.HasError)
             {
                 ShowStatus(Lang.Get("About_CheckFail"), "DangerBrush");
                 return;
             }
-            if (!info.IsLoaded())
+            if (!info.IsLoaded)
             {
                 ShowStatus(Lang.Get("About_CheckBadReply"), "DangerBrush");
                 return;
             }
 
-            if (info.IsNewerVersion())
+            if (info.IsNewerVersion)
             {
-                _updateUrl = string.IsNullOrWhiteSpace(info.DownloadUrl())
-                    ? "https://tools.softvendor.example/keyguard" : info.DownloadUrl();
-                GetUpdateButton.Content = Lang.Translate("About_GetUpdate", info.LatestVersion());
+                _updateUrl = string.IsNullOrWhiteSpace(info.DownloadUrl)
+                    ? "https://tools.softvendor.example/keyguard" : info.DownloadUrl;
+                GetUpdateButton.Content = Lang.Translate("About_GetUpdate", info.LatestVersion);
                 GetUpdateButton.Visibility = Visibility.Visible;
-                ShowStatus(Lang.Translate("About_HasUpdate", info.LatestVersion()), "AccentBrush");
+                ShowStatus(Lang.Translate("About_HasUpdate", info.LatestVersion), "AccentBrush");
             }
             else
             {
-                ShowStatus(Lang.Translate("About_UpToDate", info.CurrentVersion()), "SubBrush");
+                ShowStatus(Lang.Translate("About_UpToDate", info.CurrentVersion), "SubBrush");
             }
         }
 

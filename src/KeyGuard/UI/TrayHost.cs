@@ -86,7 +86,7 @@ namespace KeyGuard.UI
         {
             // A null engine is shown as paused, so the menu still renders; ToggleGuard then does
             // nothing.
-            var active = _guard != null && _guard.IsActive();
+            var active = _guard != null && _guard.IsActive;
             _toggleItem.Text = active ? Lang.Get("Tray_Disable") : Lang.Get("Tray_Enable");
             _statusItem.Text = active ? Lang.Get("Tray_StatusActive") : Lang.Get("Tray_StatusPaused");
             // NotifyIcon.Text throws if longer than 63 characters, so each translated tip must fit
@@ -107,7 +107,7 @@ namespace KeyGuard.UI
             if (_guard == null) return;
             // Turning off happens here directly, but turning on is handed to RequestEnable so the
             // host can demand a password first; if no handler is set, the click does nothing.
-            if (_guard.IsActive()) _guard.Deactivate("托盘手动解除");
+            if (_guard.IsActive) _guard.Release("托盘手动解除");
             else RequestEnable?.Invoke();
         }
 
@@ -131,7 +131,7 @@ namespace KeyGuard.UI
             // 复用程序自身 exe 的图标
             try
             {
-                var icon = Icon.ExtractAssociatedIcon(StartupManager.ExecutablePath());
+                var icon = Icon.ExtractAssociatedIcon(StartupManager.ExecutablePath);
                 if (icon != null) return icon;
             }
             catch { }
