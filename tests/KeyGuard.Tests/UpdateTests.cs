@@ -26,7 +26,7 @@ namespace KeyGuard.Tests
             File.WriteAllText(Path.Combine(folder, ManifestFile), new JavaScriptSerializer().Serialize(root));
             using (var site = new UpdateSiteStub(folder))
             {
-                return CheckAt(site.BaseUrl + ManifestFile + "?t=");
+                return CheckAt(site.Url + ManifestFile + "?t=");
             }
         }
 
@@ -76,7 +76,7 @@ namespace KeyGuard.Tests
         [Fact]
         public void NoSiteListeningIsAnError()
         {
-            UpdateService.UpdateInfo info = CheckAt("http://127.0.0.1:" + UpdateSiteStub.FreePort() + "/" + ManifestFile + "?t=");
+            UpdateService.UpdateInfo info = CheckAt("http://127.0.0.1:" + LoopbackServer.FreePort() + "/" + ManifestFile + "?t=");
             Assert.True(info.HasError);
             Assert.False(info.IsLoaded);
         }
