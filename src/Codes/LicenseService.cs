@@ -117,17 +117,7 @@ namespace Codes
             }
 
             Answer answer = Post(config, "activate", key);
-            if (answer == null)
-            {
-                message = Lang.Get("Lic_NetFail");
-                return false;
-            }
-            if (!answer.Ok)
-            {
-                AppLogger.Warn("licence-activate-refused: " + answer.Reason);
-                message = Lang.Get(ReasonKey(answer.Reason, "Lic_ActivateFail"));
-                return false;
-            }
+            if (!Accepted(answer, "activate", "Lic_ActivateFail", out message)) return false;
 
             lock (s_gate) StoreSuccess(config, key, answer);
             AppLogger.Info("licence-activated");
@@ -145,17 +135,7 @@ namespace Codes
             }
 
             Answer answer = Post(config, "release", key);
-            if (answer == null)
-            {
-                message = Lang.Get("Lic_NetFail");
-                return false;
-            }
-            if (!answer.Ok)
-            {
-                AppLogger.Warn("licence-release-refused: " + answer.Reason);
-                message = Lang.Get(ReasonKey(answer.Reason, "Lic_ReleaseFail"));
-                return false;
-            }
+            if (!Accepted(answer, "release", "Lic_ReleaseFail", out message)) return false;
 
             lock (s_gate)
             {
@@ -326,6 +306,24 @@ namespace Codes
             config.LicenseLastCheckUtc = ToText(DateTime.UtcNow);
             config.LicenseInvalidUtc = null;
             ConfigStorage.Save(config);
+        }
+
+        /// <summary>
+        /// True when the server accepted; otherwise message says why: no answer, or the reason the
+        /// server gave, else the fallback text.
+        /// </summary>
+        private static bool Accepted(Answer answer, string action, string fallback, out string message)
+        {
+            message = null;
+            if (answer == null)
+            {
+                message = Lang.Get("Lic_NetFail");
+                return false;
+            }
+            if (answer.Ok) return true;
+            AppLogger.Warn("licence-" + action + "-refused: " + answer.Reason);
+            message = Lang.Get(ReasonKey(answer.Reason, fallback));
+            return false;
         }
 
         private static string ReasonKey(string reason, string fallback)
