@@ -6,6 +6,7 @@ namespace Codes
     public static class Platform
     {
         private const int ErrorInsufficientBuffer = 122;
+        private const int AppModelErrorNoPackage = 15700;
 
         /// <summary>
         /// True only when the process runs with a package identity (MSIX). A process without one
@@ -16,7 +17,10 @@ namespace Codes
             try
             {
                 uint length = 0;
-                return NativeMethods.GetCurrentPackageFullName(ref length, null) == ErrorInsufficientBuffer;
+                int result = NativeMethods.GetCurrentPackageFullName(ref length, null);
+                if (result == ErrorInsufficientBuffer) return true;
+                if (result != AppModelErrorNoPackage) AppLogger.Warn("package-identity-check-failed code=" + result);
+                return false;
             }
             catch (Exception ex)
             {
