@@ -579,9 +579,17 @@ namespace Codes
 
         public void Dispose()
         {
-            // The timer is stopped before the hook is disposed, so a tick cannot restart a
-            // disposed hook.
-            try { m_backstop.Change(Timeout.Infinite, Timeout.Infinite); m_backstop.Dispose(); } catch { }
+            // The timer is stopped, and a tick already running is waited for, before the hook is
+            // disposed, so a tick cannot restart a disposed hook.
+            try
+            {
+                m_backstop.Change(Timeout.Infinite, Timeout.Infinite);
+                using (var ticksDone = new ManualResetEvent(false))
+                {
+                    if (m_backstop.Dispose(ticksDone)) ticksDone.WaitOne();
+                }
+            }
+            catch { }
             m_protectionActive = false;
             m_hook.Dispose();
         }

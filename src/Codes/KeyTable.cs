@@ -13,8 +13,8 @@ namespace Codes
         /// The modifier values actually stored in a combo come from getModifierVkFromName: bit 1 is
         /// Ctrl, 2 is Shift, 4 is Alt and 8 is Win.
         /// </summary>
-        public const int ShiftFlag = 1;
-        public const int CtrlFlag = 2;
+        public const int ShiftFlag = 2;
+        public const int CtrlFlag = 1;
         public const int AltFlag = 4;
         public const int WinFlag = 8;
         private const int PrintScreenKey = 0x2C;

@@ -25,6 +25,7 @@ namespace KeyGuard.Tests
         {
             Assert.Equal(new Size { Width = 0x26, Height = Desktop.Ctrl }, Parse("Ctrl+Up"));
             Assert.Equal(new Size { Width = 0x21, Height = 0 }, Parse("PageUp"));
+            Assert.Equal(new Size { Width = 0x20, Height = KeyTable.ShiftFlag }, Parse("Shift+Space"));
             Assert.Equal(new Size { Width = 0x41, Height = Desktop.Ctrl | Desktop.Shift }, Parse(" shift + ctrl+a "));
             // What the pass-key window records is saved unchanged.
             List<string> saved = KeyTable.NormalizeCombos(new[] { KeyTable.FormatCombo(Parse("Ctrl+Up")) });
