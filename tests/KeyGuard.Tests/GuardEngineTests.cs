@@ -33,7 +33,7 @@ namespace KeyGuard.Tests
             AppConfig config = WithRule(false, "editor.exe");
             config.PassKeyList = new List<string> { "Ctrl+C" };
             Size alwaysBlocked;
-            Assert.True(KeyTable.TryParseCombo(config.BlockKeyList[0], out alwaysBlocked));
+            Assert.True(KeyTable.TryParseCombo(AppConfig.Ensure(config).BlockKeyList[0], out alwaysBlocked));
             using (GuardEngine engine = StartActive(config))
             {
                 Desktop.Foreground(4100, "C:/Apps/browser.exe");

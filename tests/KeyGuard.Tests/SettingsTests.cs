@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Web.Script.Serialization;
 using Codes;
 using KeyGuard.Core;
 using KeyGuard.Localization;
@@ -24,6 +25,7 @@ namespace KeyGuard.Tests
 
             var v7 = new AppConfig { Version = 7, BlockKeyList = null, BlockFullWidthToggle = false };
             Assert.Empty(AppConfig.Ensure(v7).BlockKeyList);
+            Assert.Empty(AppConfig.Ensure(new JavaScriptSerializer().Deserialize<AppConfig>("{\"Version\":7}")).BlockKeyList);
 
             var current = new AppConfig { AutoReleaseMinutes = 60, GlobalPassEnabled = false, BlockKeyList = new List<string> { "Ctrl+P" } };
             AppConfig.Ensure(current);

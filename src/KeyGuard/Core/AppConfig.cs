@@ -48,7 +48,9 @@ namespace KeyGuard.Core
             AutoReleaseMinutes = 0;
             StartWithWindows = false;
             Language = Strings.s();
-            BlockKeyList = ReservedHotkeys.DefaultHotkeys;
+            // Left null, so Ensure can tell a file from before v8, which has no key list; Ensure
+            // fills in the default hotkeys.
+            BlockKeyList = null;
             GuardWasActive = false;
             GlobalPassEnabled = true;
             PassKeyList = KeyTable.NormalizeCombos(KeyTable.ListKeyNames);

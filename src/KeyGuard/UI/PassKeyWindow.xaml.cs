@@ -117,6 +117,8 @@ namespace KeyGuard.UI
                 return;
             }
             _combo = null;
+            TxtCapture.Text = Lang.Get("Pass_Capture");
+            SetCaptureColor(captured: false);
         }
 
         private void ApplyCombo(string text)

@@ -143,8 +143,21 @@ namespace KeyGuard.UI
         public void Dispose()
         {
             // Hiding before Dispose removes the icon from the tray at once instead of leaving a
-            // stale icon until the mouse passes over it.
-            try { _icon.Visible = false; _icon.Dispose(); } catch { }
+            // stale icon until the mouse passes over it. The menu, its two fonts and an icon taken
+            // from the exe go with it; the shared system icon stays.
+            try
+            {
+                _icon.Visible = false;
+                ContextMenuStrip menu = _icon.ContextMenuStrip;
+                Font menuFont = menu.Font, toggleFont = _toggleItem.Font;
+                Icon icon = _icon.Icon;
+                _icon.Dispose();
+                menu.Dispose();
+                toggleFont.Dispose();
+                menuFont.Dispose();
+                if (icon != SystemIcons.Shield) icon.Dispose();
+            }
+            catch { }
         }
     }
 }
