@@ -56,18 +56,18 @@ namespace Codes
             if (System.Threading.Volatile.Read(ref downMask[0x11]) ||
                 System.Threading.Volatile.Read(ref downMask[0xA2]) ||
                 System.Threading.Volatile.Read(ref downMask[0xA3]))
-                current |= 1;
+                current |= KeyTable.CtrlFlag;
             if (System.Threading.Volatile.Read(ref downMask[0x10]) ||
                 System.Threading.Volatile.Read(ref downMask[0xA0]) ||
                 System.Threading.Volatile.Read(ref downMask[0xA1]))
-                current |= 2;
+                current |= KeyTable.ShiftFlag;
             if (System.Threading.Volatile.Read(ref downMask[0x12]) ||
                 System.Threading.Volatile.Read(ref downMask[0xA4]) ||
                 System.Threading.Volatile.Read(ref downMask[0xA5]))
-                current |= 4;
+                current |= KeyTable.AltFlag;
             if (System.Threading.Volatile.Read(ref downMask[0x5B]) ||
                 System.Threading.Volatile.Read(ref downMask[0x5C]))
-                current |= 8;
+                current |= KeyTable.WinFlag;
             return (mask & (1 << current)) != 0;
         }
     }

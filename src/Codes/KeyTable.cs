@@ -10,7 +10,7 @@ namespace Codes
     public static class KeyTable
     {
         /// <summary>
-        /// The modifier values actually stored in a combo come from getModifierVkFromName: bit 1 is
+        /// The modifier values actually stored in a combo come from getModifierFlagFromName: bit 1 is
         /// Ctrl, 2 is Shift, 4 is Alt and 8 is Win.
         /// </summary>
         public const int ShiftFlag = 2;
@@ -100,13 +100,13 @@ namespace Codes
                     {
                         continue;
                     }
-                    int modVk = getModifierVkFromName(part);
-                    if (modVk == 0)
+                    int modFlag = getModifierFlagFromName(part);
+                    if (modFlag == 0)
                     {
                         return false;
                     }
                     // Repeated modifiers, as in "Ctrl+Ctrl+A", simply OR into the same bit.
-                    mods |= modVk;
+                    mods |= modFlag;
                 }
             }
             combo.Width = mainVk;
@@ -126,7 +126,7 @@ namespace Codes
                 return false;
             }
             // Ctrl, Alt or Win
-            if ((combo.Height & (1 | 4 | 8)) != 0)
+            if ((combo.Height & (CtrlFlag | AltFlag | WinFlag)) != 0)
             {
                 return true;
             }
@@ -135,7 +135,7 @@ namespace Codes
                 return true;
             }
             // Shift alone only together with Space or F3
-            if (combo.Height == 2)
+            if (combo.Height == ShiftFlag)
             {
                 if (combo.Width == 0x20 || combo.Width == 0x72)
                 {
@@ -157,19 +157,19 @@ namespace Codes
                 return null;
             }
             var builder = new StringBuilder(16);
-            if ((combo.Height & 1) != 0)
+            if ((combo.Height & CtrlFlag) != 0)
             {
                 builder.Append(Strings.ch());
             }
-            if ((combo.Height & 2) != 0)
+            if ((combo.Height & ShiftFlag) != 0)
             {
                 builder.Append(Strings.cI());
             }
-            if ((combo.Height & 4) != 0)
+            if ((combo.Height & AltFlag) != 0)
             {
                 builder.Append(Strings.ci());
             }
-            if ((combo.Height & 8) != 0)
+            if ((combo.Height & WinFlag) != 0)
             {
                 builder.Append(Strings.cJ());
             }
@@ -216,19 +216,19 @@ namespace Codes
         /// Returns a modifier bit (1, 4, 2 or 8), not a VK. It returns 0 for an unrecognised name,
         /// and the caller treats 0 as a parse failure.
         /// </summary>
-        private static int getModifierVkFromName(string name)
+        private static int getModifierFlagFromName(string name)
         {
             string lower = name.ToLowerInvariant();
             switch (lower)
             {
-                case "ctrl": return 1;
-                case "alt": return 4;
-                case "shift": return 2;
-                case "win": return 8;
+                case "ctrl": return CtrlFlag;
+                case "alt": return AltFlag;
+                case "shift": return ShiftFlag;
+                case "win": return WinFlag;
             }
-            if (lower == Strings.cL()) return 1;
-            if (lower == Strings.cK()) return 4;
-            if (lower == Strings.ck() || lower == Strings.cl() || lower == Strings.cm()) return 8;
+            if (lower == Strings.cL()) return CtrlFlag;
+            if (lower == Strings.cK()) return AltFlag;
+            if (lower == Strings.ck() || lower == Strings.cl() || lower == Strings.cm()) return WinFlag;
             return 0;
         }
         /// <summary>

@@ -187,10 +187,10 @@ namespace KeyGuard.UI
         {
             // The mask bits are Ctrl 1, Shift 2, Alt 4 and Win 8, so Ctrl+Alt gives 5.
             int mask = 0;
-            if ((modifiers & ModifierKeys.Control) != 0) mask |= 1;
-            if ((modifiers & ModifierKeys.Shift) != 0) mask |= 2;
-            if ((modifiers & ModifierKeys.Alt) != 0) mask |= 4;
-            if ((modifiers & ModifierKeys.Windows) != 0) mask |= 8;
+            if ((modifiers & ModifierKeys.Control) != 0) mask |= KeyTable.CtrlFlag;
+            if ((modifiers & ModifierKeys.Shift) != 0) mask |= KeyTable.ShiftFlag;
+            if ((modifiers & ModifierKeys.Alt) != 0) mask |= KeyTable.AltFlag;
+            if ((modifiers & ModifierKeys.Windows) != 0) mask |= KeyTable.WinFlag;
             return mask;
         }
 
