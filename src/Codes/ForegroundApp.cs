@@ -113,7 +113,7 @@ namespace Codes
             info.ProcessId = resolvedProcessId;
             info.ProcessName = processName;
             info.ExePath = imagePath;
-            info.IsProtected = IsProtectedPilotWindowAndRequireOwner(resolvedProcessId);
+            info.IsProtected = IsProtectedProcess(resolvedProcessId);
             return info;
         }
 
@@ -156,7 +156,7 @@ namespace Codes
         /// True when the process cannot be opened for query, treating inaccessible processes as
         /// protected.
         /// </summary>
-        private static bool IsProtectedPilotWindowAndRequireOwner(int ownerProcessId)
+        private static bool IsProtectedProcess(int ownerProcessId)
         {
             IntPtr handle = NativeMethods.OpenProcess(ProcessQueryInformation,
                 false, ownerProcessId);

@@ -19,10 +19,10 @@ namespace Codes
         private readonly Timer m_backstop;
         private readonly object m_gate = new object();
         private readonly bool[] m_keyState = new bool[256];
-        private readonly bool[] m_bypassState = new bool[256];
+        private readonly bool[] m_blockedDown = new bool[256];
         private readonly ForegroundWindowResolver m_foreground = new ForegroundWindowResolver();
         private AccessGuard m_policy;
-        private volatile ComboSet m_keyFilter = ComboSet.Empty;
+        private volatile ComboSet m_passFilter = ComboSet.Empty;
         private volatile ComboSet m_blockFilter = ComboSet.Empty;
         private volatile bool m_globalPassEnabled;
         private volatile bool m_protectionActive;
@@ -46,7 +46,7 @@ namespace Codes
             this.Config = KeyGuard.Core.AppConfig.Ensure(config);
             this.m_policy = new AccessGuard(this.Config);
             m_globalPassEnabled = this.Config.GlobalPassEnabled;
-            m_keyFilter = new ComboSet(this.Config.PassKeyList);
+            m_passFilter = new ComboSet(this.Config.PassKeyList);
             m_blockFilter = new ComboSet(this.Config.BlockKeyList);
             m_hook = new KeyboardHookMonitor(this.HandleKeyEvent);
             m_backstop = new Timer(this.BackstopTick, null, Timeout.Infinite, Timeout.Infinite);
@@ -63,7 +63,7 @@ namespace Codes
         /// Lock-free add: retries the compare-exchange until no other thread changed the list in
         /// between.
         /// </summary>
-        public void AddMessageHandler(EventHandler value)
+        public void AddStatusChangedHandler(EventHandler value)
         {
             EventHandler expected = m_statusChanged;
             while (true)
@@ -75,7 +75,7 @@ namespace Codes
             }
         }
 
-        public void RemoveMessageHandler(EventHandler value)
+        public void RemoveStatusChangedHandler(EventHandler value)
         {
             EventHandler expected = m_statusChanged;
             while (true)
@@ -176,7 +176,7 @@ namespace Codes
         }
 
         /// <summary>
-        /// A licence failure warns only once until LicenseChecker clears the flag; later attempts
+        /// A licence failure warns only once until ReloadConfig clears the flag; later attempts
         /// fail silently.
         /// </summary>
         private void TryActivate()
@@ -218,8 +218,8 @@ namespace Codes
                 // Key state is cleared and then reseeded from the physical keyboard, so modifiers
                 // already held count as down.
                 Array.Clear(m_keyState, 0, m_keyState.Length);
-                Array.Clear(m_bypassState, 0, m_bypassState.Length);
-                SynchronizeForeModifiers();
+                Array.Clear(m_blockedDown, 0, m_blockedDown.Length);
+                SynchronizeModifiers();
             }
 
             AppLogger.Info(Strings.aW());
@@ -239,7 +239,7 @@ namespace Codes
             }
             // Cleared outside the lock; a callback racing here already sees the guard as inactive.
             Array.Clear(m_keyState, 0, m_keyState.Length);
-            Array.Clear(m_bypassState, 0, m_bypassState.Length);
+            Array.Clear(m_blockedDown, 0, m_blockedDown.Length);
 
             if (wasActive)
             {
@@ -267,11 +267,11 @@ namespace Codes
         /// Rebuilds the policy and filters from the config and re-enables the licence warning; call
         /// after editing Config.
         /// </summary>
-        public void LicenseChecker()
+        public void ReloadConfig()
         {
             this.Config = KeyGuard.Core.AppConfig.Ensure(this.Config);
             m_policy = new AccessGuard(this.Config);
-            m_keyFilter = new ComboSet(this.Config.PassKeyList);
+            m_passFilter = new ComboSet(this.Config.PassKeyList);
             m_blockFilter = new ComboSet(this.Config.BlockKeyList);
             m_globalPassEnabled = this.Config.GlobalPassEnabled;
             m_licenseWarned = false;
@@ -315,14 +315,14 @@ namespace Codes
             {
                 // A key-up whose key-down was blocked is also swallowed, so the application never
                 // sees an unpaired release.
-                if (Volatile.Read(ref m_bypassState[code]))
+                if (Volatile.Read(ref m_blockedDown[code]))
                 {
-                    Volatile.Write(ref m_bypassState[code], false);
+                    Volatile.Write(ref m_blockedDown[code], false);
                     Interlocked.Increment(ref m_blockedCount);
                     return false;
                 }
 
-                Volatile.Write(ref m_bypassState[code], false);
+                Volatile.Write(ref m_blockedDown[code], false);
                 return true;
             }
 
@@ -331,7 +331,7 @@ namespace Codes
             if (!HasModifier() && !isRestricted) return true;
 
             bool blocked = ShouldBlockDown(code);
-            Volatile.Write(ref m_bypassState[code], blocked);
+            Volatile.Write(ref m_blockedDown[code], blocked);
             return !blocked;
         }
 
@@ -345,13 +345,13 @@ namespace Codes
             // s.
             CheckEmergencyRelease();
 
-            if (KeyFilter.IsShortcutBlocked(code, IsKeyDown))
+            if (KeyFilter.IsSystemShortcut(code, IsKeyDown))
             {
                 Interlocked.Increment(ref m_passedCount);
                 return false;
             }
 
-            ComboSet passFilter = m_keyFilter;
+            ComboSet passFilter = m_passFilter;
             if (m_globalPassEnabled && passFilter.Count > 0 && passFilter.Matches(code, m_keyState))
             {
                 Interlocked.Increment(ref m_passedCount);
@@ -413,7 +413,7 @@ namespace Codes
         /// Catches modifiers pressed before the hook saw them; the high bit set (negative value)
         /// means down. Generic codes 16-18 are not seeded.
         /// </summary>
-        private void SynchronizeForeModifiers()
+        private void SynchronizeModifiers()
         {
             SetTrackedKey(162, NativeMethods.GetAsyncKeyState(162) < 0);
             SetTrackedKey(163, NativeMethods.GetAsyncKeyState(163) < 0);
@@ -533,7 +533,7 @@ namespace Codes
                     AppLogger.Warn(Strings.Bc());
                     // After reinstallation the modifier state is reseeded, because key-ups may
                     // have been missed while the hook was down.
-                    SynchronizeForeModifiers();
+                    SynchronizeModifiers();
                     RaiseReleaseOccurred(KeyGuard.Localization.Lang.Get(Strings.BD()));
                     return;
                 }

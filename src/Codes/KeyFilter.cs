@@ -58,7 +58,7 @@ namespace Codes
         /// <summary>
         /// 운영체제 단축키(Win+L, Ctrl/Win+Space, Ctrl+Shift+Esc) 여부.
         /// </summary>
-        public static bool IsShortcutBlocked(int code, Func<int, bool> isDown)
+        public static bool IsSystemShortcut(int code, Func<int, bool> isDown)
         {
             // Generic and left/right virtual-key codes are both checked, since the hook may report
             // either.
@@ -70,8 +70,7 @@ namespace Codes
             if (isWin && code == 76) return true;
             // Space with Ctrl or Win.
             if (code == 32 && (isCtrl || isWin)) return true;
-            // Ctrl+Shift+Esc. Despite the method name, a true result makes the engine pass the key
-            // through.
+            // Ctrl+Shift+Esc. A true result makes the engine pass the key through.
             if (isCtrl && isShift && code == 27) return true;
 
             return false;

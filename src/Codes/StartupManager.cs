@@ -18,12 +18,12 @@ namespace Codes
         /// 150 sleeps.
         /// </summary>
         private const int PackagedOperationTimeoutMs = 3000;
-        private static Priority startupTaskResetState;
+        private static Priority startupTaskState;
         /// <summary>
         /// Low after each apply attempt; Medium when the user has disabled the startup task; High
         /// when policy has disabled it.
         /// </summary>
-        public static Priority State { get { return startupTaskResetState; } private set { startupTaskResetState = value; } }
+        public static Priority State { get { return startupTaskState; } private set { startupTaskState = value; } }
         // 返回当前进程的完整可执行路径，用于写入开机启动注册表。
         public static string ExecutablePath
         {

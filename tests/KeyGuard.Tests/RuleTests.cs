@@ -123,12 +123,12 @@ namespace KeyGuard.Tests
             var down = new HashSet<int>();
             System.Func<int, bool> isDown = down.Contains;
             down.Add(0x5B);
-            Assert.True(KeyFilter.IsShortcutBlocked(0x4C, isDown));
+            Assert.True(KeyFilter.IsSystemShortcut(0x4C, isDown));
             down.Clear(); down.Add(0xA2);
-            Assert.True(KeyFilter.IsShortcutBlocked(0x20, isDown));
-            Assert.False(KeyFilter.IsShortcutBlocked(0x4C, isDown));
+            Assert.True(KeyFilter.IsSystemShortcut(0x20, isDown));
+            Assert.False(KeyFilter.IsSystemShortcut(0x4C, isDown));
             down.Add(0xA1);
-            Assert.True(KeyFilter.IsShortcutBlocked(0x1B, isDown));
+            Assert.True(KeyFilter.IsSystemShortcut(0x1B, isDown));
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace KeyGuard.UI
 
             Guard = new GuardEngine(Config);
             // Joined before StartHook, so a hook that fails to install is reported in the tray too.
-            Guard.AddMessageHandler(Guard_StatusChanged);
+            Guard.AddStatusChangedHandler(Guard_StatusChanged);
             Guard.AddMessageHandler(Guard_Message);
             Guard.StartHook();
 

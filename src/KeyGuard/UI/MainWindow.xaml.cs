@@ -297,7 +297,7 @@ namespace KeyGuard.UI
             // The rule is saved before the guard is called and the list is rebuilt, so the state
             // on disk matches what is shown.
             ConfigStorage.Save(Config);
-            Guard.LicenseChecker();
+            Guard.ReloadConfig();
             RefreshRules();
         }
 
@@ -314,7 +314,7 @@ namespace KeyGuard.UI
 
             list.Remove(target);
             ConfigStorage.Save(Config);
-            Guard.LicenseChecker();
+            Guard.ReloadConfig();
             RefreshRules();
             RefreshLiveStatus();
         }

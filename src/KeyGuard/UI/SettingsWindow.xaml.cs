@@ -78,7 +78,7 @@ namespace KeyGuard.UI
         private void ReloadGuard()
         {
             if (App.Guard != null)
-                App.Guard.LicenseChecker();
+                App.Guard.ReloadConfig();
         }
 
         /// <summary>
