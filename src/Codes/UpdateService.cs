@@ -25,7 +25,7 @@ namespace Codes
 
                     // Only major, minor and build are shown. The revision is dropped, so two
                     // builds differing only in revision format the same.
-                    return string.Format(Strings.DF(), (object)version.Major, (object)version.Minor, (object)version.Build);
+                    return string.Format(Strings.DF(), version.Major, version.Minor, version.Build);
                 }
                 catch
                 {

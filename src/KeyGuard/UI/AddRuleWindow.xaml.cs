@@ -119,10 +119,7 @@ namespace KeyGuard.UI
                     if (budget++ > 250) break;
                     ImageSource src = ExtractIcon(it.Path);
                     if (src == null) continue;
-                    // Copies into locals declared per iteration so each posted delegate sets its
-                    // own item's icon.
-                    var target = it; var s = src;
-                    Dispatcher.BeginInvoke((Action)(delegate { target.Icon = s; }));
+                    Dispatcher.BeginInvoke((Action)(delegate { it.Icon = src; }));
                 }
             });
         }
