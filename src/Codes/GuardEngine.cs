@@ -326,8 +326,8 @@ namespace Codes
                 return true;
             }
 
-            // Code 44 and listed keys are checked even without a modifier.
-            bool isRestricted = code == 44 || m_blockFilter.Contains(code);
+            // PrintScreen and listed keys are checked even without a modifier.
+            bool isRestricted = code == KeyTable.PrintScreenKey || m_blockFilter.Contains(code);
             if (!HasModifier() && !isRestricted) return true;
 
             bool blocked = ShouldBlockDown(code);
@@ -365,7 +365,7 @@ namespace Codes
                 return true;
             }
 
-            if (!HasModifier() && code != 44)
+            if (!HasModifier() && code != KeyTable.PrintScreenKey)
             {
                 Interlocked.Increment(ref m_passedCount);
                 return false;

@@ -17,7 +17,7 @@ namespace Codes
         public const int CtrlFlag = 1;
         public const int AltFlag = 4;
         public const int WinFlag = 8;
-        private const int PrintScreenKey = 0x2C;
+        public const int PrintScreenKey = 0x2C;
         /// <summary>
         /// This is the list of names shown to the user, in display order. It is separate from the
         /// parse tables built in the static constructor.
